@@ -32,6 +32,8 @@ public partial class CameraController : MonoBehaviour
 
     public float rayDistance = 100.0f;
 
+    private Vector3 actualTarget;
+
     public enum CamType
     {
         POINT2POINT = 0,
@@ -91,8 +93,8 @@ public partial class CameraController : MonoBehaviour
         }
         else if( type == CamType.FOLLOWING )
         {
-            // With offsets of -20 the camera sits 20 units further along x and z than the player.
-            transform.position = new Vector3( player.position.x - offset_x, player.position.y + height, player.position.z - offset_z );
+            // The camera keeps the offsets from the player, as MoveCamera and TeleportCamera place it.
+            transform.position = new Vector3( player.position.x + offset_x, player.position.y + height, player.position.z + offset_z );
         }
     }
 

@@ -24,6 +24,8 @@ public partial class Card : ScriptableObject
     public bool avoidObstacles;
 
     public int id;
+    public Color rangeAreaColor;
+    public Color effectAreaColor;
 
     /// <summary>
     /// Highlights the tiles the card can target from tilePos, while ShowAbilityArea highlights what

@@ -9,7 +9,7 @@ public class Chest : NetworkBehaviour {
 
     /////////////////////////////////////// NETWORK VARIABLES
     [SyncVar(hook = "OnMapPosChanged")]
-    private Vector2 position;
+    public Vector2 position;
 
     /////////////////////////////////////// GAMEPLAY VARIABLES
     public Tile currentTile;

@@ -7,7 +7,7 @@ public class CustomNetworkManager : NetworkManager
 {
     public string[] playerNames = {"Mage", "Rogue", "Warrior"};
     public short playerPrefabIndex;
-    public int selectedGridIndex;
+    public int selectedGridIndex = PlayerInfo.selectedCharacterIndex;
     
     
 

@@ -41,6 +41,7 @@ public class GameManager : NetworkBehaviour
 	public List<Chest> chests = new List<Chest>();
 	private float matchTime;
 	public GameMode gameMode = GameMode.SURVIVAL;
+	public int defaultLayer = 0;
 	//#endregion
 
 
@@ -400,10 +401,10 @@ public class GameManager : NetworkBehaviour
 	[Server]
 	public int ServerUpdateActivePlayerIndex()
 	{
-		// Steps the index back one, clamping at 0 rather than wrapping.
+		// Steps the index back one, wrapping to the last player.
 		if(activePlayerIndex - 1 < 0)
 		{
-			activePlayerIndex = 0;
+			activePlayerIndex = players.Count - 1;
 		} 
 		else 
 		{

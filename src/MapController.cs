@@ -30,8 +30,12 @@ public partial class MapController : MonoBehaviour
         ABILITY
     }
 
+    public enum Directions { NORTH, EAST, SOUTH, WEST }
+
     public partial class VisibilityVector
     {
+        public Vector2 upVector;
+        public Vector2 botVector;
         public float upperSlope;
         public float lowerSlope;
 
@@ -99,12 +103,18 @@ public partial class MapController : MonoBehaviour
     [System.Serializable]
     public partial class MapZone
     {
+        public Vector2 startTile;
+        public Vector2 endTile;
     }
 
     /// <summary>
     /// Tile size, aka length between tile
     /// </summary>
     public int tileSize = 3;
+    /// <summary>
+    /// Rows and tiles per row of the Map object
+    /// </summary>
+    public Vector2 mapSize;
     /// <summary>
     /// Parent gameobject that contains every tiledata component
     /// </summary>
@@ -793,9 +803,7 @@ public partial class MapController : MonoBehaviour
                 for (int j = start.y + i; j >= start.y - i; j--)
                 {
                     nextTile.Set(start.x - i, j);
-                    // The other three directions use IsWalkable, which also excludes occupied
-                    // tiles, while the +x direction uses IsAccessible, which does not.
-                    if (!abilityAreaVisited.Contains(nextTile) && IsWalkable(nextTile))
+                    if (!abilityAreaVisited.Contains(nextTile) && IsAccessible(nextTile))
                     {
                         abilityAreaVisited.Add(nextTile);
                         tile = GetTileAt(nextTile);
@@ -811,7 +819,7 @@ public partial class MapController : MonoBehaviour
                 for (int j = start.x - i; j <= start.x + i; j++)
                 {
                     nextTile.Set(j, start.y + i);
-                    if (!abilityAreaVisited.Contains(nextTile) && IsWalkable(nextTile))
+                    if (!abilityAreaVisited.Contains(nextTile) && IsAccessible(nextTile))
                     {
                         abilityAreaVisited.Add(nextTile);
                         tile = GetTileAt(nextTile);
@@ -827,7 +835,7 @@ public partial class MapController : MonoBehaviour
                 for (int j = start.x - i; j <= start.x + i; j++)
                 {
                     nextTile.Set(j, start.y - i);
-                    if (!abilityAreaVisited.Contains(nextTile) && IsWalkable(nextTile))
+                    if (!abilityAreaVisited.Contains(nextTile) && IsAccessible(nextTile))
                     {
                         abilityAreaVisited.Add(nextTile);
                         tile = GetTileAt(nextTile);

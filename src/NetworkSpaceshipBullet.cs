@@ -5,6 +5,7 @@ public partial class NetworkSpaceshipBullet : MonoBehaviour
     //A Bullet has an owner which is of the Type NetworkSpaceship.
     //Since we give a reference to it we are able to later access its variables.
     public NetworkSpaceship owner;
+    public Vector3 originalDirection;
 
     //This method is called upon start of the managing object. It sets up the starting conditions by
     //first making sure that the bullet gets destroyed after 3 seconds.

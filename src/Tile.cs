@@ -19,6 +19,9 @@ public partial class Tile : MonoBehaviour
 
     public Vector2Int position = Vector2Int.zero;
 
+    [HideInInspector]
+    public Color initialColor, currColor, rangeAreaColor, abilityAreaColor, movementColor;
+
     public bool deathZone;
     public Chest nearChest;
 

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Match HUD and menus for the local player. Most wiring happens in UISetup, which runs only once
-/// GameManager reports ready, so fields set there are null until then.
+/// GameManager reports ready and the local player exists, so fields set there are null until then.
 /// </summary>
 public class UIController : NetworkBehaviour {
 
@@ -48,7 +48,7 @@ public class UIController : NetworkBehaviour {
     private InputField inputX;
     private InputField inputY;
     private Button[] zonesButton = new Button[4];
-    public MapController.SpawnZone spawnZone = MapController.SpawnZone.UP;
+    public MapController.SpawnZone spawnZone = MapController.SpawnZone.ICE;
     /////////////////////////////////////// ENDMATCH CANVAS VARIABLES
     private GameObject victoryTitle;
     private Text killerTitle;
@@ -115,7 +115,7 @@ public class UIController : NetworkBehaviour {
     {
         // UISetup is deferred because it reads GameManager.Instance.localPlayer and other scene
         // objects that may not exist yet in Awake.
-        DynamicListener.Await(() => GameManager.isReady, UISetup);
+        DynamicListener.Await(() => GameManager.isReady && GameManager.Instance.localPlayer != null, UISetup);
         // Setup Player Stats Bars
         hpBar.maxValue = MaxStats.maxHP;
         shieldBar.maxValue = MaxStats.maxShield;
