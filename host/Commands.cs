@@ -161,6 +161,8 @@ namespace Host
                     output.WriteLine("[" + path + "] " + button.GetComponentInChildren<Text>()?.text + (button.interactable ? "" : " (disabled)"));
                 else if (go.GetComponent<InputField>() is InputField field)
                     output.WriteLine("<" + path + "> " + field.text);
+                else if (go.GetComponent<TextMesh>() is TextMesh label && label.text != "")
+                    output.WriteLine(path + ": " + label.text);
                 else if (text != null && text.text != "" && !(go.name == "Text" && go.transform.parent?.GetComponent<Button>() != null)
                     && (go.GetComponent<CanvasRenderer>()?.GetAlpha() ?? 1) > 0)
                     output.WriteLine(path + ": " + text.text);

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace UnityEngine
@@ -15,6 +16,7 @@ namespace UnityEngine
         internal static bool loading;
         static readonly List<Tuple<float, Action>> timers = new List<Tuple<float, Action>>();
         static readonly List<Tuple<float, Object>> toDestroy = new List<Tuple<float, Object>>();
+        static readonly Dictionary<Tuple<Type, string>, Action<object>> calls = new Dictionary<Tuple<Type, string>, Action<object>>();
         static readonly Dictionary<Tuple<Type, string>, MethodInfo> methods = new Dictionary<Tuple<Type, string>, MethodInfo>();
 
         /// <summary>Scene builders by scene name, registered by the host.</summary>
@@ -122,18 +124,25 @@ namespace UnityEngine
         internal static void ScheduleDestroy(Object obj, float delay) { toDestroy.Add(Tuple.Create(Time.time + delay, obj)); }
 
         /// <summary>Every game object that is active in the hierarchy, parents first.</summary>
-        public static IEnumerable<GameObject> AllActive()
+        public static List<GameObject> AllActive()
         {
-            foreach (GameObject root in roots.ToList())
-                foreach (GameObject go in Walk(root.transform, true)) yield return go;
+            var found = new List<GameObject>();
+            foreach (GameObject root in roots.ToList()) Collect(root.transform, true, found);
+            return found;
         }
 
-        internal static IEnumerable<GameObject> Walk(Transform t, bool activeOnly)
+        internal static List<GameObject> Walk(Transform t, bool activeOnly)
         {
-            if (activeOnly && !t.gameObject.activeSelfValue) yield break;
-            yield return t.gameObject;
-            foreach (Transform child in t.children.ToList())
-                foreach (GameObject go in Walk(child, activeOnly)) yield return go;
+            var found = new List<GameObject>();
+            Collect(t, activeOnly, found);
+            return found;
+        }
+
+        static void Collect(Transform t, bool activeOnly, List<GameObject> found)
+        {
+            if (activeOnly && !t.gameObject.activeSelfValue) return;
+            found.Add(t.gameObject);
+            for (int i = 0; i < t.children.Count; i++) Collect(t.children[i], activeOnly, found);
         }
 
         static IEnumerable<MonoBehaviour> Behaviours()
@@ -153,7 +162,7 @@ namespace UnityEngine
 
         internal static void Activate(GameObject go)
         {
-            foreach (GameObject g in Walk(go.transform, true).ToList())
+            foreach (GameObject g in Walk(go.transform, true))
                 foreach (Component c in g.components.ToList())
                 {
                     if (!(c is Behaviour b) || c.destroyed) continue;
@@ -164,7 +173,7 @@ namespace UnityEngine
 
         internal static void Disable(GameObject go)
         {
-            foreach (GameObject g in Walk(go.transform, false).ToList())
+            foreach (GameObject g in Walk(go.transform, false))
                 foreach (Behaviour b in g.components.OfType<Behaviour>().ToList())
                     if (b.enabledCalled) { b.enabledCalled = false; Call(b, "OnDisable"); }
         }
@@ -174,7 +183,7 @@ namespace UnityEngine
             if (obj.destroyed) return;
             if (obj is GameObject go)
             {
-                var all = Walk(go.transform, false).ToList();
+                var all = Walk(go.transform, false);
                 foreach (GameObject g in all)
                     foreach (Component c in g.components.ToList()) DestroyComponent(c);
                 Transform p = go.transform.parentValue;
@@ -203,8 +212,15 @@ namespace UnityEngine
         /// <summary>Calls a message method (any visibility, most derived first) and prints what it throws.</summary>
         internal static void Call(object target, string method)
         {
-            MethodInfo m = FindMethod(target.GetType(), method);
-            if (m != null) Guard(target, () => m.Invoke(target, null));
+            var key = Tuple.Create(target.GetType(), method);
+            if (!calls.TryGetValue(key, out Action<object> call))
+            {
+                MethodInfo m = FindMethod(target.GetType(), method);
+                ParameterExpression p = Expression.Parameter(typeof(object));
+                calls[key] = call = m == null ? null
+                    : Expression.Lambda<Action<object>>(Expression.Call(Expression.Convert(p, m.DeclaringType), m), p).Compile();
+            }
+            if (call != null) Guard(target, () => call(target));
         }
 
         internal static MethodInfo FindMethod(Type type, string method)
