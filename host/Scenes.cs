@@ -213,6 +213,8 @@ namespace Host
             Transform canvas = Ui("Canvas", null, typeof(Canvas)).transform;
             canvas.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
             Txt("TurnNotifier", canvas).gameObject.AddComponent<CanvasRenderer>();
+            CameraController cam = Camera.main.GetComponent<CameraController>();
+            Btn("CameraButton", canvas, "Elevate Camera", cam.ElevateCamera);
             GameObject cardPrefab = CardPrefab("Card", prefabs, false);
             ui.menuCardPrefab = CardPrefab("MenuCard", prefabs, true);
 
