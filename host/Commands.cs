@@ -128,7 +128,8 @@ namespace Host
                 else if (t.IsEnum) values.Add(Enum.Parse(t, args[k++], true));
                 else values.Add(Convert.ChangeType(args[k++], t, CultureInfo.InvariantCulture));
             }
-            m.Invoke(player, values.ToArray());
+            try { m.Invoke(player, values.ToArray()); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
         static IEnumerable<PlayerController> Players()

@@ -110,7 +110,7 @@ namespace Host
             Transform popup = Obj("Popup", prefabs, typeof(TextMesh), typeof(Popup)).transform;
             foreach (Type controller in new[] { typeof(MageController), typeof(RogueController), typeof(WarriorController) })
             {
-                GameObject player = Obj(controller.Name.Replace("Controller", ""), prefabs, typeof(NetworkIdentity), typeof(AudioSource));
+                GameObject player = Obj(controller.Name.Replace("Controller", ""), prefabs, typeof(NetworkIdentity), typeof(AudioSource), typeof(BoxCollider));
                 player.tag = "Player";
                 Transform character = Obj("Character", player.transform).transform;
                 Inactive(Obj("Thornmail", character));
@@ -250,6 +250,7 @@ namespace Host
             Ui("InTurn", Ui("PlayerTurn", turnTimer).transform, typeof(Image)).GetComponent<Image>().color = Color.red;
             ui.turnTime = Txt("Time", turnTimer);
             GameObject pause = Inactive(Ui("PauseCanvas", canvas));
+            ui.pauseCanvas = pause;
             Btn("MenuButton", hud, "Menu", () => pause.SetActive(true));
             GameObject deckBar = Inactive(Ui("DeckBar", hud));
             ui.deckOptionsButton = Btn("DeckOptionsButton", deckBar.transform, "Deck");

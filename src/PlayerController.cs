@@ -739,8 +739,6 @@ public class PlayerController : NetworkBehaviour {
 		if(attacked.thornmailTurns > 0 && attacked != attacker && attacker != null){
 			GetDamage(damage*0.5f, attacker);
 			attacked.GetDamage(damage*0.5f, attacker);
-			if(healthPoints <= 0)
-				EndTurn();
 		}else{
 			attacked.GetDamage(damage, attacker);
 			if(attacker != null && attacker == GameManager.Instance.localPlayer && 
