@@ -143,7 +143,7 @@ namespace Host
                     var box = tile.GetComponent<BoxCollider>();
                     box.center = new Vector3(-1.5f, 0, -1.5f);
                     box.size = new Vector3(3, 0.2f, 3);
-                    tile.GetComponent<Renderer>().sharedMaterial = new Material { color = Map[i][j] == '#' ? Color.black : Color.gray };
+                    tile.GetComponent<Renderer>().sharedMaterial = new Material { color = Map[i][j] == '#' ? Color.black : Color.grey };
                     if (Map[i][j] != '#') tile.tag = "Walkable";
                     tiles[i, j] = tile.AddComponent<Tile>();
                 }

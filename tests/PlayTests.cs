@@ -533,10 +533,10 @@ namespace Tests
                 g.Run("cmd Bob CmdHeal 100 Alice");
                 Pass(g);
                 Assert.Equal(100 - damage[round], a.healthPoints);
-                int ring = Mathf.Min(round, 3);
+                int ring = System.Math.Min(round, 3);
                 for (int i = 0; i < 12; i++)
                     for (int j = 0; j < 12; j++)
-                        Assert.Equal(Mathf.Min(Mathf.Min(i, j), Mathf.Min(11 - i, 11 - j)) <= ring, map.GetTileAt(new Vector2(i, j)).deathZone);
+                        Assert.Equal(System.Math.Min(System.Math.Min(i, j), System.Math.Min(11 - i, 11 - j)) <= ring, map.GetTileAt(new Vector2(i, j)).deathZone);
             }
         }
 

@@ -35,8 +35,6 @@ namespace UnityEngine
     {
         public static TextWriter output = Console.Out;
         public static void Log(object message) { output.WriteLine(message); }
-        public static void LogWarning(object message) { output.WriteLine("warning: " + message); }
-        public static void LogError(object message) { output.WriteLine("error: " + message); }
         public static void LogException(Exception e)
         {
             output.WriteLine("exception: " + e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n')[0].Trim());
@@ -67,7 +65,6 @@ namespace UnityEngine
     {
         public Vector3 center, extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get { return extents * 2f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
 
@@ -115,7 +112,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
         public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
@@ -131,7 +127,7 @@ namespace UnityEngine
                 foreach (Collider c in go.GetComponents<Collider>())
                     if (c.bounds.IntersectRay(ray, out float d) && d <= maxDistance && (!found || d < hit.distance))
                     {
-                        hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+                        hit = new RaycastHit { collider = c, distance = d };
                         found = true;
                     }
             }
@@ -194,8 +190,6 @@ namespace UnityEngine
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; ownCopy = false; } }
     }
 
-    public class MeshRenderer : Renderer { }
-
     public class Rigidbody : Component
     {
         public Vector3 velocity;
@@ -212,9 +206,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
+        /// <summary>No sound device: playing changes nothing.</summary>
+        public void Play() { }
     }
 
     /// <summary>No particles are simulated, so a system holds none.</summary>

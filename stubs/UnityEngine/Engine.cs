@@ -24,7 +24,6 @@ namespace UnityEngine
         /// <summary>Runs after each frame's updates (the network stand-in syncs its variables here).</summary>
         public static event Action AfterUpdate;
         public static bool quitRequested;
-        public static int frameCount;
         static string projectRoot;
 
         // One frame of input, set by the host before a step.
@@ -61,7 +60,7 @@ namespace UnityEngine
                 }
             roots.Clear(); timers.Clear(); toDestroy.Clear();
             AfterUpdate = null;
-            quitRequested = false; frameCount = 0; Time.time = 0;
+            quitRequested = false; Time.time = 0;
             ClearInput();
             Resources.cache.Clear();
             Networking.NetworkServer.Shutdown();
@@ -76,7 +75,6 @@ namespace UnityEngine
             var before = new HashSet<GameObject>(roots);
             try { build(); }
             finally { loading = false; }
-            SceneManagement.SceneManager.activeName = name;
             foreach (GameObject go in roots.ToArray())
                 if (!before.Contains(go) && go.activeInHierarchy) Activate(go);
         }
@@ -108,7 +106,6 @@ namespace UnityEngine
                 if (d.Item2) DestroyNow(d.Item2);
             }
             Time.time += Time.deltaTime;
-            frameCount++;
             ClearInput();
         }
 
