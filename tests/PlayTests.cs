@@ -19,7 +19,7 @@ namespace Tests
         static Game Start(GameManager.GameMode mode = GameManager.GameMode.TEST, bool carol = false, params string[] cards)
         {
             var g = Game.Hosted("Warrior", "Alice", mode);
-            foreach (string c in cards) Game.Player("Alice").deck.AddCard(Resources.Load<Card>("Cards/" + c));
+            foreach (string c in cards) Game.Player("Alice").deck.AddCard((Card)Resources.Load("Cards/" + c));
             g.Run("join Rogue Bob");
             if (carol) g.Run("join Mage Carol");
             g.Run("wait 0.1", "click Canvas/SpawnCanvas/ReadyButton", "cmd Bob CmdPlayerReady 9 9");
@@ -447,7 +447,7 @@ namespace Tests
             };
             foreach (var card in expected)
             {
-                Resources.Load<Card>("Cards/" + card.Key).ShowRangeArea(a.currentTile.position);
+                ((Card)Resources.Load("Cards/" + card.Key)).ShowRangeArea(a.currentTile.position);
                 Assert.Equal(card.Key + " " + card.Value, card.Key + " " + Window(g, 0, 7, 1, 11));
             }
         }
@@ -466,7 +466,7 @@ namespace Tests
             };
             foreach (var card in expected)
             {
-                Resources.Load<Card>("Cards/" + card.Key).ShowAbilityArea(new Vector2Int(4, 6));
+                ((Card)Resources.Load("Cards/" + card.Key)).ShowAbilityArea(new Vector2Int(4, 6));
                 Assert.Equal(card.Key + " " + card.Value, card.Key + " " + Window(g, 1, 7, 3, 9));
             }
         }

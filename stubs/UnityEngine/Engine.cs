@@ -246,13 +246,6 @@ namespace UnityEngine
     {
         internal static Object Clone(Object original, Transform parent, Tuple<Vector3, Quaternion> place)
         {
-            if (original is ScriptableObject so)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopyFields(so, copy, new Dictionary<Object, Object>());
-                copy.name = so.name + "(Clone)";
-                return copy;
-            }
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             bool wasLoading = Engine.loading;
