@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<Tuple<float, Action>> timers = new List<Tuple<float, Action>>();
         static readonly List<Tuple<float, Object>> toDestroy = new List<Tuple<float, Object>>();
         static readonly Dictionary<Tuple<Type, string>, Action<object>> calls = new Dictionary<Tuple<Type, string>, Action<object>>();
-        static readonly Dictionary<Tuple<Type, string>, MethodInfo> methods = new Dictionary<Tuple<Type, string>, MethodInfo>();
 
         /// <summary>Scene builders by scene name, registered by the host.</summary>
         public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -46,7 +45,6 @@ namespace UnityEngine
                             return projectRoot = d.FullName;
                 throw new DirectoryNotFoundException("ProjectSettings not found above " + Directory.GetCurrentDirectory());
             }
-            set { projectRoot = value; }
         }
 
         /// <summary>Forgets every object and timer, as a fresh start of the player.</summary>
@@ -109,7 +107,7 @@ namespace UnityEngine
             ClearInput();
         }
 
-        public static void ClearInput()
+        static void ClearInput()
         {
             Array.Clear(mouseDown, 0, mouseDown.Length);
             keysDown.Clear();
@@ -220,14 +218,13 @@ namespace UnityEngine
             if (call != null) Guard(target, () => call(target));
         }
 
-        internal static MethodInfo FindMethod(Type type, string method)
+        static MethodInfo FindMethod(Type type, string method)
         {
-            var key = Tuple.Create(type, method);
-            if (methods.TryGetValue(key, out MethodInfo found)) return found;
+            MethodInfo found = null;
             for (Type t = type; t != null && found == null; t = t.BaseType)
                 found = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
                     null, Type.EmptyTypes, null);
-            return methods[key] = found;
+            return found;
         }
 
         static void Guard(object target, Action action)
