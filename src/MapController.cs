@@ -1067,7 +1067,7 @@ public partial class MapController : MonoBehaviour
                 for (int i = 0; i < 4; i++)
                 {
                     // Expands through any in-map tile, walls included, so teleport range ignores
-                    // terrain; tiles that are not walkable are made unselectable afterwards.
+                    // terrain; tiles that are not walkable are made unselectable and leave layer 10 afterwards.
                     if (!rangeAreaVisited.Contains(nextTiles[i]) && InsideMap(nextTiles[i]))
                     {
                         rangeAreaVisited.Add(nextTiles[i]);
@@ -1086,7 +1086,10 @@ public partial class MapController : MonoBehaviour
         {
             tile = GetTileAt(t);
             if (!IsWalkable(t))
+            {
                 tile.isSelectable = false;
+                tile.gameObject.layer = (int)GameManager.Instance.defaultLayer;
+            }
         }
         DrawTiles(TileType.RANGE, tilesColor);
     }

@@ -234,7 +234,14 @@ namespace Tests
             Assert.Equal(3, a.thornmailTurns);
             Pass(g);
             Assert.Equal(2, a.thornmailTurns);
-            Play(g, 0, 6, 2); // four tiles away, over the wall
+            Place(g, "Bob", 4, 2);
+            string ap = Regex.Match(g.Screen(), "Stats/AP: .*").Value;
+            var hand = HandNames(g);
+            g.Run("key Q", "click " + Hand + "0/Card(Clone)", "tile 4 2", "wait 1", "tile 3 3", "wait 1"); // Bob's tile, a wall
+            Assert.Equal(new Vector2(2, 2), a.currentMapPos);
+            Assert.Equal(ap, Regex.Match(g.Screen(), "Stats/AP: .*").Value);
+            Assert.Equal(hand, HandNames(g));
+            g.Run("tile 6 2", "wait 1"); // four tiles away, over the wall
             Assert.Equal(new Vector2(6, 2), a.currentMapPos);
             Assert.Equal('A', Grid(g)[6][2]);
             Assert.Equal('.', Grid(g)[2][2]);
