@@ -71,13 +71,16 @@ namespace Host
 
         static PointerEventData Event() { return new PointerEventData(EventSystem.current); }
 
-        /// <summary>An active object by its path from a root object.</summary>
+        /// <summary>An active object by its path from a root object; NAME#N is the Nth child of that name.</summary>
         GameObject Find(string path)
         {
-            string[] parts = path.Split(new[] { '/' }, 2);
+            string[] parts = path.Split('/');
             foreach (GameObject root in Engine.AllActive().Where(g => g.transform.parent == null && g.name == parts[0]))
             {
-                Transform t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+                Transform t = root.transform;
+                foreach (string[] part in parts.Skip(1).Select(p => p.Split('#')))
+                    t = t == null ? null : Enumerable.Range(0, t.childCount).Select(t.GetChild)
+                        .Where(c => c != null && c.name == part[0]).Skip(part.Length > 1 ? int.Parse(part[1]) - 1 : 0).FirstOrDefault();
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
             output.WriteLine("no active object at " + path);
@@ -152,6 +155,8 @@ namespace Host
                     output.WriteLine("player " + p.playerName + " (" + p.playerClass + ") at " + p.currentMapPos + " HP " + p.healthPoints
                         + " shield " + p.shieldPoints + (p.inTurn ? " in turn" : "") + (p.isLocalPlayer ? " (you)" : ""));
             }
+            if (Camera.main != null)
+                output.WriteLine("camera at " + Camera.main.transform.position + " looking " + Camera.main.transform.forward);
             foreach (string grid in Engine.guiDrawn) output.WriteLine("gui: " + grid);
             foreach (GameObject go in Engine.AllActive())
             {
@@ -172,7 +177,9 @@ namespace Host
 
         static string Path(Transform t)
         {
-            return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+            if (t.parent == null) return t.name;
+            int same = Enumerable.Range(0, t.GetSiblingIndex()).Count(i => t.parent.GetChild(i) != null && t.parent.GetChild(i).name == t.name);
+            return Path(t.parent) + "/" + t.name + (same > 0 ? "#" + (same + 1) : "");
         }
 
         static char Cell(Tile tile)

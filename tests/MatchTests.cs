@@ -139,7 +139,7 @@ namespace Tests
             Assert.Equal('A', Cell(game, alice));
             Assert.Equal('B', Cell(game, new Vector2(2, 2)));
             Assert.Contains("Canvas/Turns/PlayersNames/Name(Clone): Alice", screen);
-            Assert.Contains("Canvas/Turns/PlayersNames/Name(Clone): Bob", screen);
+            Assert.Contains("Canvas/Turns/PlayersNames/Name(Clone)#2: Bob", screen);
             Assert.True(InTurn(game, "Alice"));
             Assert.False(InTurn(game, "Bob"));
             game.Run("wait 1.5");

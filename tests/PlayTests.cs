@@ -256,7 +256,7 @@ namespace Tests
             g.Run("key Q", DeckBar + "DeckOptionsButton", DeckBar + "DeckOptions/ShowDeckButton");
             string s = g.Screen();
             Assert.Contains("Canvas/ShowDeck/NumberOfCards: 12/50", s);
-            var shown = Regex.Matches(s, @"MenuCard\(Clone\)/Name: (.*)").Select(m => m.Groups[1].Value.TrimEnd('\r'));
+            var shown = Regex.Matches(s, @"MenuCard\(Clone\)(?:#\d+)?/Name: (.*)").Select(m => m.Groups[1].Value.TrimEnd('\r'));
             Assert.Equal(new[] { "Basic Fist", "Heal", "Shield", "Demon Cut", "Thornmail", "Slash", "Teleport", "Stab", "Throw Knife", "Fireball", "Blizzard", "Arcane Bomb" }, shown);
             g.Run(DeckBar + "DeckOptions/ShowDeckButton", DeckBar + "DeckOptions/DiscardButton");
             Assert.Contains("[" + Hand + "0/Card(Clone)/Discard/discardButton] Change", g.Screen());
