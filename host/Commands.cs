@@ -79,8 +79,7 @@ namespace Host
             {
                 Transform t = root.transform;
                 foreach (string[] part in parts.Skip(1).Select(p => p.Split('#')))
-                    t = t == null ? null : Enumerable.Range(0, t.childCount).Select(t.GetChild)
-                        .Where(c => c != null && c.name == part[0]).Skip(part.Length > 1 ? int.Parse(part[1]) - 1 : 0).FirstOrDefault();
+                    t = t == null ? null : Named(t, part[0]).Skip(part.Length > 1 ? int.Parse(part[1]) - 1 : 0).FirstOrDefault();
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
             output.WriteLine("no active object at " + path);
@@ -178,8 +177,14 @@ namespace Host
         static string Path(Transform t)
         {
             if (t.parent == null) return t.name;
-            int same = Enumerable.Range(0, t.GetSiblingIndex()).Count(i => t.parent.GetChild(i) != null && t.parent.GetChild(i).name == t.name);
+            int same = Named(t.parent, t.name).TakeWhile(c => c != t).Count();
             return Path(t.parent) + "/" + t.name + (same > 0 ? "#" + (same + 1) : "");
+        }
+
+        /// <summary>The children of that name that are not destroyed, in order.</summary>
+        static IEnumerable<Transform> Named(Transform parent, string name)
+        {
+            return Enumerable.Range(0, parent.childCount).Select(parent.GetChild).Where(c => c != null && c.name == name);
         }
 
         static char Cell(Tile tile)
