@@ -529,9 +529,7 @@ public partial class MapController : MonoBehaviour
         player.currentTile = null;
 
         player.SetMapPosition(tilePos);
-        // The tile is placed for the local player, not the player passed in; the two are the same
-        // only when the local player teleports.
-        SetPlayerPosition(GameManager.Instance.localPlayer, tilePos);
+        SetPlayerPosition(player, tilePos);
         player.cam.MoveCamera(player.transform);
     }
 
@@ -885,6 +883,8 @@ public partial class MapController : MonoBehaviour
                     }
                 }
             }
+            else if (!avoidObstacles)
+                break;
         }
 
         //? Upper
@@ -909,6 +909,8 @@ public partial class MapController : MonoBehaviour
                     }
                 }
             }
+            else if (!avoidObstacles)
+                break;
         }
 
         //? Right
@@ -933,6 +935,8 @@ public partial class MapController : MonoBehaviour
                     }
                 }
             }
+            else if (!avoidObstacles)
+                break;
         }
 
         //? Left
@@ -957,6 +961,8 @@ public partial class MapController : MonoBehaviour
                     }
                 }
             }
+            else if (!avoidObstacles)
+                break;
         }
         DrawTiles(TileType.RANGE, tilesColor);
     }

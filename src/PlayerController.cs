@@ -118,7 +118,7 @@ public class PlayerController : NetworkBehaviour {
 			return;
 		if(nameLabel != null){
 			nameLabel.transform.position = nameLabelPosition.position;
-			nameLabel.transform.LookAt(Camera.main.transform);
+			nameLabel.transform.LookAt(2 * nameLabel.transform.position - Camera.main.transform.position);
 		}
 		if(!isLocalPlayer || GameManager.Instance.GetState() != GameManager.GameState.MATCH_IN_PROGRESS)
 			return;
@@ -423,7 +423,7 @@ public class PlayerController : NetworkBehaviour {
 		GameManager.MapController.CleanTiles(MapController.TileType.RANGE);
 		for(int i = 0; i < transform.childCount; i++)
 			Destroy(transform.GetChild(i).gameObject);
-		Destroy(nameLabel);
+		Destroy(nameLabel.gameObject);
 		GameManager.Instance.RemovePlayer(this);
 		if(isLocalPlayer){
 			GameManager.UIController.SetDefeatScreen();

@@ -251,9 +251,9 @@ public class UIController : NetworkBehaviour {
 	
 	void Update () {
 
-        // While paused, viewing the deck or after the match, keyboard and mouse shortcuts are
-        // ignored.
-        if (state == UIState.PAUSE || showDeckCanvas.activeSelf || GameManager.Instance.gameState == GameManager.GameState.MATCH_FINISHED)
+        // While paused, viewing the deck, after the match or before the local player exists,
+        // keyboard and mouse shortcuts are ignored.
+        if (state == UIState.PAUSE || showDeckCanvas.activeSelf || GameManager.Instance.gameState == GameManager.GameState.MATCH_FINISHED || GameManager.Instance.localPlayer == null)
             return;
 
         // Shortcuts work only from states where no action is running. Right click cancels back to

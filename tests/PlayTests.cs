@@ -246,6 +246,10 @@ namespace Tests
             Assert.Equal('A', Grid(g)[6][2]);
             Assert.Equal('.', Grid(g)[2][2]);
             Assert.Equal(Offset(a.cam, a.transform).z, a.cam.targetPosZ);
+            PlayerController b = Game.Player("Bob");
+            GameManager.MapController.Teleport(b, new Vector2(8, 2)); // a player that is not the local one
+            Assert.Equal(b, GameManager.MapController.GetTileAt(new Vector2(8, 2)).playerAbove);
+            Assert.Equal(('A', 'B'), (Grid(g)[6][2], Grid(g)[8][2]));
         }
 
         [Fact]
@@ -392,7 +396,7 @@ namespace Tests
             cam.rotation = Quaternion.Euler(60, 10, 0);
             g.Run("wait 0.05");
             Assert.Contains("NameLabel(Clone): Bob", g.Screen());
-            Assert.True(Vector3.Dot(b.nameLabel.transform.forward, cam.forward) < -0.999f);
+            Assert.True(Vector3.Dot(b.nameLabel.transform.forward, cam.forward) > 0.999f);
             g.Run("cmd Bob CmdShield 15 Bob");
             Popup popup = Object.FindObjectOfType<Popup>();
             Assert.Equal("+ 15", popup.GetComponent<TextMesh>().text);
@@ -448,7 +452,7 @@ namespace Tests
                 { "Mage/Fireball", "....r.r....|...rrBrr...|..rrrrrrr..|.r#rrArV...|..rCrrrrr..|...r##rr...|....##r....|.....rC...." },
                 { "Rogue/Teleport", "....rrr....|...rrBrr...|..rrrrrrr..|.r#rrArVrr.|..rCrrrrr..|...r##rr...|....##r....|.....rC...." },
                 { "Warrior/Slash", "...........|.....B.....|...........|..#..A.V...|...C.......|....##.....|....##.....|......C...." },
-                { "Rogue/Throw Knife", "...........|.....B.....|.....r.....|.r#rrArV...|...C.r.....|....##.....|....##.....|.....rC...." },
+                { "Rogue/Throw Knife", "...........|.....B.....|.....r.....|..#rrArV...|...C.r.....|....##.....|....##.....|......C...." },
                 { "Rogue/Stab", "...........|.....B.....|....rrr....|..#.rArV...|...Crrr....|....##.....|....##.....|......C...." },
                 { "Mage/Arcane Bomb", "..rrr.rrr..|..rrrBrrr..|..rrrrrrr..|..#rrArV...|..rCrrrrr..|..rr##rrr..|..rr##rrr..|......C...." },
             };
